@@ -8,7 +8,6 @@ using Talralor.BleLibrary.Local;
 using Talralor.DotNETLibrary.Log;
 
 using Talralor.BleLibrary.Extension;
-using Talralor.BleLibrary.Extension.Local;
 
 using CyriLin.peripheral;
 using CyriLin.common_code;

@@ -24,4 +24,5 @@ public enum Modes_param
     effectIntensity,
     effectPar1,
     effectPar2,
+    rgbMono,
 }

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 
-using Talralor.DotNETLibrary.BitConverter;
 using Talralor.BleLibrary.Local;
 
 using CyriLin.debug;

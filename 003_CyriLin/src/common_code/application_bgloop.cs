@@ -538,7 +538,7 @@ namespace CyriLin.common_code
 
         /// <summary>
         /// Decides from the CR just dequeued whether its result must be confirmed through the
-        /// status register. Only IDENTIFY_ENABLE and IDENTIFY_DISABLE can ask for it, and only when
+        /// status register. Only IDENTIFY_START and IDENTIFY_END can ask for it, and only when
         /// CR byte 7 is not 252.
         /// </summary>
         private static bool check_command_ACK()
@@ -548,8 +548,8 @@ namespace CyriLin.common_code
             command = (CyriLin.BLE_device.APP_SPEC_CMD)CR_dequeue[1];
             switch (command)
             {
-                case APP_SPEC_CMD.IDENTIFY_ENABLE:
-                case APP_SPEC_CMD.IDENTIFY_DISABLE:
+                case APP_SPEC_CMD.IDENTIFY_START:
+                case APP_SPEC_CMD.IDENTIFY_END:
                     if (CR_dequeue[7] != 252)
                     {
                         command_ack = true;
@@ -2622,7 +2622,7 @@ namespace CyriLin.common_code
                     }
                     else
                     {
-                        ati_hci _peri = (ati_hci) App.peripheral;
+                        CyriLin.peripheral.Galmetro_Peripheral _peri = App.peripheral;
                         OTA_verify_OK = false;
                         // Only firmware newer than the 2.4.2 generation is verified by reading the
                         // 64-byte DB8 descriptor. Older firmware always ends as FAIL.

@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
 using Talralor.BleLibrary.Remote;
-using Talralor.BleLibrary.Util;
 
 using CyriLin.my_code;
 using CyriLin.debug;
 using CyriLin.BLE_device;
-using CyriLin.common_data_structure;
 using Talralor.BleLibrary;
 
 namespace CyriLin.common_code

@@ -1,6 +1,5 @@
 using Talralor.BleLibrary.Remote;
 using CyriLin.BLE_device;
-using CyriLin.common_data_structure;
 using CyriLin.debug;
 using System;
 using System.Linq;

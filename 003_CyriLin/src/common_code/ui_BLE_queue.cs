@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 
 using Newtonsoft.Json;      //https://www.newtonsoft.com/json
 
-using Talralor.DotNETLibrary.SoapDataBinding;
 
 using Xamarin.Essentials;
 using Talralor.BleLibrary;
@@ -14,7 +13,6 @@ using CyriLin.debug;
 using CyriLin.my_code;
 using CyriLin.BLE_device;
 
-using PCLStorage;
 
 namespace CyriLin.common_code
 {

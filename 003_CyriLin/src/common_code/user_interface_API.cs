@@ -6,7 +6,6 @@ using System.Collections.Concurrent;
 
 using Newtonsoft.Json;      //https://www.newtonsoft.com/json
 
-using Talralor.DotNETLibrary.SoapDataBinding;
 
 using Xamarin.Essentials;
 using Talralor.BleLibrary;
@@ -14,7 +13,6 @@ using Talralor.BleLibrary.Extension;
 using CyriLin.debug;
 using CyriLin.my_code;
 
-using PCLStorage;
 using CyriLin.BLE_device;
 
 namespace CyriLin.common_code

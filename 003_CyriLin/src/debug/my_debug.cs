@@ -88,6 +88,11 @@ namespace CyriLin.debug
 
         static string tag = "[MY_DEBUG] ";
 
+        // selezione messaggi di debug delle pagine che non passano un valore proprio
+        public static bool DEBUG_OTA_SELECTION_PAGE = true;
+        public static bool DEBUG_COMMON = true;
+        public static bool enable_debug = true;
+
 
         private static string curFileName = null;
 

@@ -3,8 +3,6 @@ using System.Threading;
 using Talralor.BleLibrary;
 using Talralor.BleLibrary.Extension;
 using Talralor.BleLibrary.Remote;
-using Talralor.BleLibrary.Service;
-using Talralor.BleLibrary.Utility;
 using CyriLin.debug;
 using CyriLin.my_code;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CyriLin.debug;
-using CyriLin.utilities;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

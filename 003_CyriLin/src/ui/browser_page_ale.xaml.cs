@@ -41,10 +41,10 @@ namespace CyriLin.ui
         protected override void OnAppearing ()
         {
             // The name must match the embedded resource's manifest name in the assembly.
-            FindByName<Image>("close_icon").Source = ImageSource.FromResource(
+            this.FindByName<Image>("close_icon").Source = ImageSource.FromResource(
                                               "CyriLin.images.arrow-back.png");
 
-            var close_button = FindByName<Frame>("close_button");
+            var close_button = this.FindByName<Frame>("close_button");
 
             // Add gesture
             var tapGestureRecognizer = new TapGestureRecognizer();

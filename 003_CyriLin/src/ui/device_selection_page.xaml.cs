@@ -1,4 +1,3 @@
-using Talralor.BleLibrary.Base;
 using CyriLin.common_code;
 using CyriLin.my_code;
 using System;
@@ -317,7 +316,7 @@ namespace CyriLin.ui
 
         private void crea_bottone_ALL(ref Button all_button)
         {
-            all_button.ImageSource = ImageSource.FromResource("CyriLin.images.forward_black.png", null);
+            all_button.ImageSource = ImageSource.FromResource("CyriLin.images.forward_black.png");
             all_button.ContentLayout = new Button.ButtonContentLayout(Button.ButtonContentLayout.ImagePosition.Left, 20);
             all_button.Text = "Select all devices";
 
@@ -414,7 +413,7 @@ namespace CyriLin.ui
                     // Only entries marked used become rows.
                     if (device_data.used == true)
                     {
-                        ImageSource icon_enlight = ImageSource.FromResource("CyriLin.images.light_off.png", null);
+                        ImageSource icon_enlight = ImageSource.FromResource("CyriLin.images.light_off.png");
 
                         Action<int> custom_operation = selectedID =>
                         {
@@ -437,11 +436,11 @@ namespace CyriLin.ui
                         itemCell.FW_major_24X = device_data.FW_major_24X;
                         if (is_command_DMX(device_data.command_mode))
                         {
-                            itemCell.command_mode = ImageSource.FromResource("CyriLin.images.DMX_icon.png", null);
+                            itemCell.command_mode = ImageSource.FromResource("CyriLin.images.DMX_icon.png");
                         }
                         else
                         {
-                            itemCell.command_mode = ImageSource.FromResource("CyriLin.images.BT_icon.png", null);
+                            itemCell.command_mode = ImageSource.FromResource("CyriLin.images.BT_icon.png");
                         }
 
                         this.panel_list.Add(itemCell);
@@ -579,7 +578,7 @@ namespace CyriLin.ui
         private void crea_bottoni()
         {
             var button = new Button();
-            button.ImageSource = ImageSource.FromResource("CyriLin.images.forward_black.png", null);
+            button.ImageSource = ImageSource.FromResource("CyriLin.images.forward_black.png");
             button.ContentLayout = new Button.ButtonContentLayout(Button.ButtonContentLayout.ImagePosition.Left, 20);
             button.Text = "Select all devices";
             button.Padding = new Thickness(24, 18, 24, 18);

@@ -1,4 +1,3 @@
-using Talralor.DotNETFramework;
 using MagicGradients;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -82,7 +82,7 @@ namespace CyriLin.ui
             // here, so when a load fails the page is built from the defaults of a new
             // DMX_setup_data and func_enable_map.
             DMX_sett_OK = node_list.get_DMX_data(node_address, ref dsetup);
-            func_map_OK = node_list.get_node_func_enable_map(node_address, ref func_Map);
+            func_map_OK = node_list.get_node_func_enable_map(node_address, out func_Map);
         }
 
         void save_panel_data()

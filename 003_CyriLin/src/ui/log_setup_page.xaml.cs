@@ -52,7 +52,7 @@ namespace CyriLin.ui
         private void set_close_button()
         {
             Image close_icon = this.FindByName<Image>("close_icon");
-            close_icon.Source = ImageSource.FromResource("CyriLin.images.arrow-back.png", null);
+            close_icon.Source = ImageSource.FromResource("CyriLin.images.arrow-back.png");
 
             Frame close_button = this.FindByName<Frame>("close_button");
             TapGestureRecognizer close_button_tap = new TapGestureRecognizer();

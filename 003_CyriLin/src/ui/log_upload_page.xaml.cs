@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 
 // classi per la gestione dello storage
-using PCLStorage;
 using System.IO;
 
 using System.Threading;

@@ -5,13 +5,9 @@ using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 using CyriLin.debug; //per usare "my_debug"
 using CyriLin.my_code;
-using CyriLin.common_view;
 using CyriLin.common_code;
-using CyriLin.user;
 using CyriLin.BLE_device;
 
-using PCLStorage;
-using File = PCLStorage.File;
 
 namespace CyriLin.ui
 {

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CyriLin.my_code;
 using Xamarin.Essentials;
-using PCLStorage;
 using Newtonsoft.Json;
 using Talralor.BleLibrary;
 using Talralor.BleLibrary.Extension;

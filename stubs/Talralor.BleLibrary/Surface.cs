@@ -1,0 +1,157 @@
+// Stand-in for the Talralor BLE library (surface only; behaviour to be filled in).
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Talralor.BleLibrary.Local;
+using Talralor.BleLibrary.Remote;
+
+namespace Talralor.BleLibrary
+{
+    public enum BleResult { Success, Failure, Timeout, NotConnected, NotFound }
+
+    public class BleException : Exception
+    {
+        public BleException(BleResult result, string message) : base(message) { Result = result; }
+        public BleResult Result { get; }
+    }
+
+    public class NotSupportedException : Exception
+    {
+        public NotSupportedException(string message) : base(message) { }
+    }
+
+    public enum WriteType { WithResponse, WithReply }
+
+    public sealed class Uuid : IEquatable<Uuid>
+    {
+        private readonly Guid value;
+        public Uuid(string text) { value = Guid.Parse(text); }
+        public bool Equals(Uuid other) => other != null && other.value == value;
+        public override bool Equals(object obj) => Equals(obj as Uuid);
+        public override int GetHashCode() => value.GetHashCode();
+        public override string ToString() => value.ToString();
+    }
+
+    public interface ICharacteristic
+    {
+        byte[] ReadData(int timeout, CancellationToken cancellationToken);
+        void WriteData(byte[] data, WriteType type, int timeout);
+    }
+
+    public interface IService
+    {
+        ICharacteristic GetCharacteristic(string uuid);
+    }
+
+    public class ParameterSet
+    {
+        public ParameterSet(int interval, int slaveLatency, int supervisionTimeout)
+        {
+            Interval = interval; SlaveLatency = slaveLatency; SupervisionTimeout = supervisionTimeout;
+        }
+        public int Interval { get; }
+        public int SlaveLatency { get; }
+        public int SupervisionTimeout { get; }
+    }
+
+    public class DataLengthSet
+    {
+        public DataLengthSet(int tx, int rx) { Tx = tx; Rx = rx; }
+        public int Tx { get; }
+        public int Rx { get; }
+    }
+
+    public class UpdateSetup { }
+}
+
+namespace Talralor.BleLibrary.Remote
+{
+    public interface IPeripheral
+    {
+        string Name { get; }
+        Uuid Uuid { get; }
+        int AttMtu { get; }
+        int DataLength { get; }
+        bool IsConnected { get; }
+        ParameterSet Parameter { get; }
+        ICharacteristic FindCharacteristic(Uuid uuid);
+        IService FindService(string uuid);
+    }
+}
+
+namespace Talralor.BleLibrary.Local
+{
+    public enum BluetoothState { Unknown, Off, On }
+
+    public class BluetoothStateChangedEventArgs : EventArgs
+    {
+        public BluetoothStateChangedEventArgs(BluetoothState newStatus) { NewStatus = newStatus; }
+        public BluetoothState NewStatus { get; }
+    }
+
+    public class PeripheralDiscoveredEventArgs : EventArgs
+    {
+        public PeripheralDiscoveredEventArgs(string name, int rssi, Uuid uuid) { Name = name; Rssi = rssi; Uuid = uuid; }
+        public string Name { get; }
+        public int Rssi { get; }
+        public Uuid Uuid { get; }
+    }
+
+    public interface ICentral
+    {
+        BluetoothState BluetoothState { get; }
+        event EventHandler<BluetoothStateChangedEventArgs> BluetoothStateChanged;
+        event EventHandler<PeripheralDiscoveredEventArgs> PeripheralDiscovered;
+        void StartScan();
+        void StopScan();
+        IPeripheral CreatePeripheral(PeripheralDiscoveredEventArgs e);
+    }
+}
+
+namespace Talralor.BleLibrary.Extension
+{
+    public enum PeripheralMode { Inactive, Central, Connected }
+
+    public enum PeripheralState { Idle, Connecting, Establishing, Connected, Disconnecting }
+
+    public class PeripheralStateChangedEventArgs : EventArgs
+    {
+        public PeripheralStateChangedEventArgs(PeripheralState previousState, PeripheralState newState)
+        {
+            PreviousState = previousState; NewState = newState;
+        }
+        public PeripheralState PreviousState { get; }
+        public PeripheralState NewState { get; }
+    }
+
+    public class BasicPeripheral
+    {
+        public BasicPeripheral(IPeripheral peripheral) { Peripheral = peripheral; }
+        public IPeripheral Peripheral { get; }
+        public string Name => Peripheral.Name;
+        public int ConnectionRssi { get; protected set; }
+        public int ConnectionRssiInterval { get; set; }
+    }
+
+    public class ManagedPeripheral : BasicPeripheral
+    {
+        public ManagedPeripheral(IPeripheral peripheral) : base(peripheral) { }
+        public PeripheralMode Mode { get; set; }
+        public PeripheralState State { get; protected set; }
+        public event EventHandler<PeripheralStateChangedEventArgs> StateChanged;
+        public int ConnectTimeout { get; set; }
+        public int DisconnectTimeout { get; set; }
+        public Task EstablishAsync() => throw new System.NotImplementedException();
+        public Task TeardownAsync() => throw new System.NotImplementedException();
+        protected void OnStateChanged(PeripheralStateChangedEventArgs e) => StateChanged?.Invoke(this, e);
+    }
+
+    public class EnhancedPeripheral : ManagedPeripheral
+    {
+        public EnhancedPeripheral(IPeripheral peripheral) : base(peripheral) { }
+        public ParameterSet EstablishParameter { get; set; }
+        public DataLengthSet EstablishDataLength { get; set; }
+        public int EstablishAttMtu { get; set; }
+        protected virtual UpdateSetup Initialize(CancellationToken cancellationToken = default(CancellationToken)) => null;
+    }
+}
