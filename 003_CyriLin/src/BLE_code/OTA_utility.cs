@@ -89,7 +89,7 @@ namespace CyriLin.BLE_code
                 HttpClient tmp_client = new HttpClient();
 
                 global_data.FTP_dwn_step = OTA_define.dwn_file_step.GET_LIST;
-                HttpResponseMessage response = await tmp_client.GetAsync("https://ota.example/firmware-list");
+                HttpResponseMessage response = await tmp_client.GetAsync(global_data.OTA_list_url);
 
                 global_data.FTP_dwn_step = OTA_define.dwn_file_step.JSON;
                 string readJson = await response.Content.ReadAsStringAsync();
@@ -182,7 +182,7 @@ namespace CyriLin.BLE_code
                     Stopwatch sw = new Stopwatch();
                     sw.Start();
 
-                    Uri target = new Uri("https://ota.example/fwlt/" + OTA_file_name);
+                    Uri target = new Uri(global_data.OTA_file_url + OTA_file_name);
                     HttpResponseMessage response = await tmp_client.GetAsync(target);
                     long client_get_time = sw.ElapsedMilliseconds;
 

@@ -233,7 +233,7 @@ namespace CyriLin.my_code
                     }
                 };
 
-                var response = await httpClient.PostAsync("https://upload-server.example/log", c);
+                var response = await httpClient.PostAsync(global_data.log_upload_url, c);
                 upload_resp resp = new upload_resp();
                 // Any HTTP status other than 200 is turned into a status of "500", with the status
                 // code name as the error. Transport errors and server errors therefore share the

@@ -55,6 +55,9 @@ namespace CyriLin.my_code
         public static bool download_OTA_OK = false;
         public static bool beta_version_mode = false;
         public static OTA_define.dwn_file_step FTP_dwn_step = OTA_define.dwn_file_step.INIT;
+        // indirizzi del server firmware (elenco e file)
+        public static string OTA_list_url = "https://ota.example/firmware-list";
+        public static string OTA_file_url = "https://ota.example/fwlt/";
 
         // ---------- log e upload log
         public static int debug_ena_count = 0;
@@ -66,6 +69,8 @@ namespace CyriLin.my_code
         public static string debug_folder_path = make_folder("log");
         public static string FTP_local_path = "";
         public static string FTP_server_path = "";
+        // indirizzo del server che riceve i log
+        public static string log_upload_url = "https://upload-server.example/log";
         public static debug_upl_HTTPS.up_file_step FTP_upl_step = debug_upl_HTTPS.up_file_step.INIT;
 
         // ---------- eccezioni passate alla UI
