@@ -1,7 +1,7 @@
-// Stand-in for the Talralor BLE library (surface only; behaviour to be filled in).
+// Stand-in for the Talralor BLE library: the public types the app compiles against (the peripheral
+// chain is in Peripherals.cs, the simulated panels it talks to in Central.cs and PanelNode.cs).
 using System;
 using System.Threading;
-using System.Threading.Tasks;
 using Talralor.BleLibrary.Local;
 using Talralor.BleLibrary.Remote;
 
@@ -122,36 +122,5 @@ namespace Talralor.BleLibrary.Extension
         }
         public PeripheralState PreviousState { get; }
         public PeripheralState NewState { get; }
-    }
-
-    public class BasicPeripheral
-    {
-        public BasicPeripheral(IPeripheral peripheral) { Peripheral = peripheral; }
-        public IPeripheral Peripheral { get; }
-        public string Name => Peripheral.Name;
-        public int ConnectionRssi { get; protected set; }
-        public int ConnectionRssiInterval { get; set; }
-    }
-
-    public class ManagedPeripheral : BasicPeripheral
-    {
-        public ManagedPeripheral(IPeripheral peripheral) : base(peripheral) { }
-        public PeripheralMode Mode { get; set; }
-        public PeripheralState State { get; protected set; }
-        public event EventHandler<PeripheralStateChangedEventArgs> StateChanged;
-        public int ConnectTimeout { get; set; }
-        public int DisconnectTimeout { get; set; }
-        public Task EstablishAsync() => throw new System.NotImplementedException();
-        public Task TeardownAsync() => throw new System.NotImplementedException();
-        protected void OnStateChanged(PeripheralStateChangedEventArgs e) => StateChanged?.Invoke(this, e);
-    }
-
-    public class EnhancedPeripheral : ManagedPeripheral
-    {
-        public EnhancedPeripheral(IPeripheral peripheral) : base(peripheral) { }
-        public ParameterSet EstablishParameter { get; set; }
-        public DataLengthSet EstablishDataLength { get; set; }
-        public int EstablishAttMtu { get; set; }
-        protected virtual UpdateSetup Initialize(CancellationToken cancellationToken = default(CancellationToken)) => null;
     }
 }
