@@ -76,6 +76,7 @@ namespace PhoneStandIn
                     Appear(nav.CurrentPage);
                 };
             }
+            Page.IsPlatformEnabled = true;
             root.SendAppearing();
             Print("page", Describe(Page));
         }
