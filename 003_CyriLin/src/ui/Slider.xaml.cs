@@ -185,7 +185,7 @@ namespace CyriLin.ui
             return maxSize;
         }
 
-        public void OnSliderValueChanged(Slider sender, ValueChangedEventArgs e)
+        public void OnSliderValueChanged(object sender, ValueChangedEventArgs e)
         {
             debug.my_debug.metod_tag_start(ena_debug, msg_on_slider_value_changed, page_tag);
             // The native slider runs 0..100, so dividing by 100 gives a 0..1 fraction. The snap,

@@ -469,6 +469,8 @@ namespace CyriLin.ui
 
         private void crea_listview(ref ListView loc_listview)
         {
+            // A new list on every draw_UI, as for the All button, so tap handlers never accumulate.
+            loc_listview = new ListView();
             loc_listview.VerticalOptions = LayoutOptions.FillAndExpand;
             loc_listview.HorizontalOptions = LayoutOptions.FillAndExpand;
 

@@ -237,24 +237,19 @@ namespace CyriLin.ui
             // list holds only the modes that func_Map enables, so a given index can mean a
             // different mode on each panel.
             string curr_mode = picker.Items[selected_index];
-            bool do_update = false;
+            bool do_update = true;
 
-            // Choosing a mode only updates dsetup here. It reaches the panel when another control
-            // calls update_DMX_setup, or when save_panel_data runs as the page leaves.
             if (curr_mode.Contains("CCT mode"))
             {
                 dsetup.mode = LED_mode.CCT;
-                do_update = false;
             }
             else if (curr_mode.Contains("HSI mode"))
             {
                 dsetup.mode = LED_mode.HSI;
-                do_update = false;
             }
             else if (curr_mode.Contains("FRGBW mode"))
             {
                 dsetup.mode = LED_mode.FRGBW;
-                do_update = false;
             }
             else if (curr_mode.Contains("RGBW mode"))
             {
@@ -264,12 +259,10 @@ namespace CyriLin.ui
             else if (curr_mode.Contains("PRESET mode"))
             {
                 dsetup.mode = LED_mode.PRESET;
-                do_update = false;
             }
             else if (curr_mode.Contains("EFFECT mode"))
             {
                 dsetup.mode = LED_mode.EFFECT;
-                do_update = false;
             }
 
             if (do_update)
@@ -429,7 +422,7 @@ namespace CyriLin.ui
                     pic.Items.Add(prs.ToString());
                     if (prs.Equals(effect))
                     {
-                        e_selected_index = e_index - 1;
+                        e_selected_index = pic.Items.Count - 1;
                     }
                 }
                 e_index++;
@@ -497,8 +490,7 @@ namespace CyriLin.ui
         }
 
         /// <summary>
-        /// The picker item is mapped back to a value by its position in the whole panel_effect
-        /// enum, plus one, just like the presets.
+        /// The picker item is mapped back to a value by its position among the listed effects.
         /// </summary>
         void effect_index_changed(object sender, EventArgs e)
         {
@@ -510,11 +502,10 @@ namespace CyriLin.ui
             foreach (panel_effect prs in enums)
             {
 
-                if (e_index == selected_preset + 1)
+                if (get_ena_effect_by_index(prs) && e_index++ == selected_preset)
                 {
                     dsetup.effect = prs;
                 }
-                e_index++;
             }
 
             update_DMX_setup();

@@ -1529,8 +1529,8 @@ namespace CyriLin.ui
             // calcolo della posizione iniziale
             string msg;
 
-            // 0 <= preset_data.colore <= 65535
-            int selezione = ((int)(preset_data.colore) * 53 / 65535) + 1;
+            // 0 <= preset_data.colore <= 65535, over the listed rows as item_selected_hand encodes it
+            int selezione = ((int)(preset_data.colore) * (Enum.GetValues(typeof(preset_color)).Length - 2) / 65535) + 1;
             old_select_index = selezione - 1;
                        
 
