@@ -117,9 +117,9 @@ namespace CyriLin.ui
 
 				debug.my_debug.message_tag(true, "<avvio uload file log>", loc_page_tag);
 
-				// log_upload_loop is async void, so this call returns at its first await, and the
-				// completion message and the file count below can run before the uploads finish.
-				log_upload_loop();
+				// Waits for the uploads, so the listing below does not reset the file cursor that
+				// the loop is walking.
+				log_upload_loop().Wait();
 				debug.my_debug.message_tag(true, "<upload file log completato>", loc_page_tag);
 
 
@@ -142,7 +142,7 @@ namespace CyriLin.ui
 		/// <summary>
 		/// Invia al server i file di log presenti e passa alla pagina successiva
 		/// </summary>
-		async private void log_upload_loop()
+		async private Task log_upload_loop()
 		{
 
 			debug.my_debug.message_tag_start(true, msg_log_upload_loop, loc_page_tag);
