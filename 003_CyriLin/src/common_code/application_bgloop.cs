@@ -2050,7 +2050,7 @@ namespace CyriLin.common_code
                         BLE_connection_lost_hand();
                     }
                     bg_loop_BLE_dequeue(bg_print_info);
-                    if( OTA_bg_command != OTA_BGTASK_CMD.NONE)
+                    if( OTA_bg_command == OTA_BGTASK_CMD.IDENTIFY)
                     {
                         // The command is copied and cleared before being acted on, so one request
                         // causes exactly one identify sequence.
@@ -2153,6 +2153,7 @@ namespace CyriLin.common_code
                             set_state_otasel(page_state.OTASEL_IDENT_UNCONN);
                         }
                     }
+                    bg_loop_BLE_dequeue(bg_print_info);
                     break;
 
                 case page_state.OTASEL_IDENT_UNCONN:
