@@ -26,7 +26,7 @@ namespace CyriLin.Tests
             var (first, second) = (panels[0], panels[1]);
             second.RadioFw = (2, 5, 12);
             Connectivity.NetworkAccess = NetworkAccess.None;
-            OpenSettings();
+            SettingsJobs.OpenSettings();
             User.Tap("OTA modulo radio");
             User.WaitAlert("Internet not available");
             User.Wait(1000);
@@ -110,17 +110,8 @@ namespace CyriLin.Tests
         public void Beta_download_at_LEV3_takes_the_beta_image()
         {
             string data = AppProcess.NewDataFolder();
-            AppProcess.Run(TypeGalmetroCustomer, data);
+            AppProcess.Run(SettingsJobs.ServiceName, data);
             AppProcess.Run(BetaUpload, data);
-        }
-
-        private static void TypeGalmetroCustomer()
-        {
-            Start(1);
-            OpenSettings();
-            User.Tap("Log setup");
-            User.Type(User.Named<Entry>("ent_customer_name"), "Galmetro_test");
-            User.WaitAlert("make folder");
         }
 
         private static void BetaUpload()
@@ -144,16 +135,9 @@ namespace CyriLin.Tests
             return Panels.Start(central).Nodes;
         }
 
-        private static void OpenSettings()
-        {
-            User.WaitPage<device_selection_page>();
-            User.Tap(User.Views().OfType<MyButtonSettings>().First());
-            User.WaitPage<miscell_page>();
-        }
-
         private static void OpenOtaList(string button)
         {
-            OpenSettings();
+            SettingsJobs.OpenSettings();
             User.Tap(button);
             User.WaitPage<OTA_selection_page>(90);
         }

@@ -17,7 +17,8 @@ namespace CyriLin.Tests
     {
         private static PanelNode ConnectedPanel(Central central) => central.Nodes.Single(n => n.Connected);
 
-        private static void OpenSettings()
+        /// <summary>The gear on the device list opens the settings page.</summary>
+        internal static void OpenSettings()
         {
             User.WaitPage<device_selection_page>();
             User.Tap(User.Views().OfType<MyButtonSettings>().Single());
@@ -100,7 +101,8 @@ namespace CyriLin.Tests
             AppProcess.Run(TestCycle, data);
         }
 
-        private static void ServiceName()
+        /// <summary>The customer name that unlocks the service features, typed on the log setup page.</summary>
+        internal static void ServiceName()
         {
             Panels.Start();
             OpenSettings();
