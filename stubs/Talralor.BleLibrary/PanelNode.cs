@@ -1,8 +1,11 @@
 // Stand-in for a CyriLin LED panel with its BLE radio (the device): one simulated node of a Central's
-// world. Every characteristic reply is computed from the node state below, with the frame layouts of
-// shared/protocol.md §3 and the choices of notes/decisions.md (SR §6, DB8 §2, DB10 records and paging
-// §3-§4, firmware version §1, OTA image §5). While a node is connected it is the mesh coordinator and
-// the other powered nodes of the world are its remote nodes, addresses 1..n.
+// world. Every characteristic reply is computed from the node state below: the status register, the
+// DB8 descriptor (identity and firmware versions), and the DB10 blocks (device list records, connection
+// map, debug queue) read one per request. What the app writes changes that state: CR commands (mesh
+// switching, identify, Bluetooth/DMX mode, list requests), DB6 values (light output, name, device and
+// DMX settings), and an OTA image, whose radio firmware takes effect when the link ends and the node
+// reboots. While a node is connected it is the mesh coordinator and the other powered nodes of the
+// world are its remote nodes, addresses 1..n.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -99,8 +102,6 @@ namespace Talralor.BleLibrary.Simulation
         public bool RefuseConnect { get; set; }
         /// <summary>Every OTA image is rejected at the end command; the version stays.</summary>
         public bool RejectOta { get; set; }
-        /// <summary>Every characteristic read/write throws BleException.</summary>
-        public bool FailGatt { get; set; }
 
         public bool Connected { get { lock (world.Sync) return link != null; } }
         public bool Rebooting => world.Now < rebootUntil;
@@ -239,8 +240,6 @@ namespace Talralor.BleLibrary.Simulation
         private Link Check()
         {
             var l = Live();
-            if (FailGatt)
-                throw new BleException(BleResult.Failure, "GATT error");
             if (l.Pending != null && world.Now >= l.PendingAt)
                 Settle(l);
             return l;

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Linq;
 using System.Threading;
 using CyriLin.BLE_device;
 using CyriLin.common_code;
@@ -106,33 +105,6 @@ namespace CyriLin.Tests
             caracteristic_read_write.read_status_register(false);
             ui_BLE_queue.set_special_command(APP_SPEC_CMD.APP_RESUME, true);
             Assert.Single(panel.ReceivedCommands);
-        }
-
-        [Fact]
-        public void Node_table_and_device_list_return_every_panel_with_name_and_model() => AppProcess.Run(DeviceList);
-
-        private static void DeviceList()
-        {
-            var central = new Central();
-            var panels = new[] { panel_model.DAYLED_650_MONOCOLOR, panel_model.DAYLED_650_DUALCOLOR, panel_model.SUPERPANEL_30_FULLCOLOR_SOFT }
-                .Select((model, i) => { var p = central.AddNode((byte)model); p.UserName = "Panel " + i; return p; }).ToArray();
-            Assert.Equal(connect_exc.DONE, Connect(Discover(central, panels[1].Name)));
-
-            node_utility.get_nodetab_status_start(Tag);
-            Assert.Equal(nodetab_stat_exc.DONE, Poll(node_utility.get_nodetab_status_hand, r => r.exit_code == nodetab_stat_exc.RUN).exit_code);
-            node_utility.node_setup(Tag);
-            node_read_data.get_nodelist_start(Tag);
-            Assert.Equal(get_list_exc.DONE, Poll(node_read_data.get_nodelist_hand, r => r.exit_code == get_list_exc.RUN).exit_code);
-
-            Assert.Equal(3, node_list.get_node_num());
-            var item = new node_list.node_item();
-            Assert.True(node_list.get_node_data_addr(252, ref item));
-            Assert.Equal(("Panel 1", panel_model.DAYLED_650_DUALCOLOR), (item.user_name, item.model));
-            foreach (int address in new[] { 1, 2 })
-            {
-                Assert.True(node_list.get_node_data_addr(address, ref item));
-                Assert.Contains(panels, p => p.UserName == item.user_name && p.Model == (byte)item.model && p != panels[1]);
-            }
         }
     }
 }

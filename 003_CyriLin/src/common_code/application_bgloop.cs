@@ -2734,15 +2734,15 @@ namespace CyriLin.common_code
                 case page_state.OTAUPL_MULTI_NEXT:
                     if (first_scan_otaupl("OTA_multi_next") == true)
                     {
-                        // Moves to the next device. A device already at the target version gets a
-                        // START event and then, after more than 2 s, back to DONE, which checks
+                        // Moves to the next device. A device already at the target version gets an
+                        // ALREADY_UPD event and then, after more than 2 s, back to DONE, which checks
                         // whether more devices remain.
                         OTA_selection++;
                         // verifica se già aggiornato a nuova versione o meno ---------------------------
                         if (App.ota_utility.verifica_versione_FW(OTA_selection) == true)
                         {
                             OTA_timer = my_code.global_data.timebase_ms.ElapsedMilliseconds;
-                            OTA_update_event(0, 0, OTA_upload_stat.START,0);
+                            OTA_update_event(0, 0, OTA_upload_stat.ALREADY_UPD,0);
                         }
                         else
                         {

@@ -288,9 +288,17 @@ namespace CyriLin.common_code
             return get_data(addr, ref model, n => n.model);
         }
 
+        /// <summary>
+        /// The node's LED mode; for 255 that of the most limited panel in the list, as for its feature map.
+        /// </summary>
         public static bool get_LED_mode(int addr, ref LED_mode mode)
         {
-            return get_data(addr, ref mode, n => n.led_mode);
+            node_item node = (addr == 255) ? min_node() : node_at(addr);
+            if (node != null)
+            {
+                mode = node.led_mode;
+            }
+            return node != null;
         }
 
         public static bool get_CCT_data(int addr, ref CCT_data data) { return get_data(addr, ref data, n => n.CCT); }

@@ -71,11 +71,14 @@ namespace CyriLin.Tests
 
         private static void UpdateAll()
         {
-            var panels = Start(2);
+            var central = new Central();
+            central.AddNode((byte)panel_model.DAYLED_650_DUALCOLOR);
+            central.AddNode((byte)panel_model.DAYLED_650_DUALCOLOR).RadioFw = (2, 6, 0);
+            var panels = Panels.Start(central).Nodes;
             OpenOtaList("OTA modulo radio");
             User.Tap("Update all devices");
             User.WaitPage<OTA_upload_page>();
-            User.WaitText("Multi 02 of 02", 90);
+            User.WaitText("Multi 01 of 02", 90);
             User.WaitAlert("OTA dowload OK", 90);
             Assert.All(panels, p => Assert.Equal((2, 6, 0), Fw(p)));
 

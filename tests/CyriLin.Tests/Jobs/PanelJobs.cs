@@ -152,6 +152,22 @@ namespace CyriLin.Tests
         }
 
         [Fact]
+        public void All_panels_open_the_light_page_on_its_sliders_and_reach_every_panel() => AppProcess.Run(AllPanelsLight);
+
+        private static void AllPanelsLight()
+        {
+            var central = BluetoothPanels();
+            User.WaitPage<device_selection_page>();
+            User.WaitText("3 device found");
+            User.Tap("Select all devices");
+            User.WaitPage<top_menu_page>();
+            User.Tap("GO");
+            User.WaitPage<pickers_page>();
+            Slide("Light Intensity", 60);
+            User.WaitFor(() => central.Nodes.All(n => Last(n, 1, 0) == 39321), "the intensity on every panel");
+        }
+
+        [Fact]
         public void Device_settings_reach_the_panel() => AppProcess.Run(DeviceSettings);
 
         private static void DeviceSettings()
