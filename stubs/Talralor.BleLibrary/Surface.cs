@@ -20,7 +20,7 @@ namespace Talralor.BleLibrary
         public NotSupportedException(string message) : base(message) { }
     }
 
-    public enum WriteType { WithResponse, WithReply }
+    public enum WriteType { WithResponse }
 
     public sealed class Uuid : IEquatable<Uuid>
     {

@@ -86,10 +86,10 @@ namespace CyriLin.BLE_code
             {
                 global_data.FTP_dwn_step = OTA_define.dwn_file_step.HTTP_CLIENT;
                 my_debug.message_tag(true, "create HTTP client", loc_page_tag);
-                HttpClient tmp_client = new HttpClient();
+                using HttpClient tmp_client = new HttpClient();
 
                 global_data.FTP_dwn_step = OTA_define.dwn_file_step.GET_LIST;
-                HttpResponseMessage response = await tmp_client.GetAsync(global_data.OTA_list_url);
+                using HttpResponseMessage response = await tmp_client.GetAsync(global_data.OTA_list_url);
 
                 global_data.FTP_dwn_step = OTA_define.dwn_file_step.JSON;
                 string readJson = await response.Content.ReadAsStringAsync();
@@ -178,12 +178,12 @@ namespace CyriLin.BLE_code
 
                     my_debug.message_tag(true, "## download file OTA over HTTPS ##", loc_page_tag);
 
-                    HttpClient tmp_client = new HttpClient();
+                    using HttpClient tmp_client = new HttpClient();
                     Stopwatch sw = new Stopwatch();
                     sw.Start();
 
                     Uri target = new Uri(global_data.OTA_file_url + OTA_file_name);
-                    HttpResponseMessage response = await tmp_client.GetAsync(target);
+                    using HttpResponseMessage response = await tmp_client.GetAsync(target);
                     long client_get_time = sw.ElapsedMilliseconds;
 
                     if (response.IsSuccessStatusCode)

@@ -379,13 +379,11 @@ namespace CyriLin.BLE_device
         {
 
 
-            // The alert is queued and not awaited here, so go_to_nodevice_page queues its push
-            // right after it, without waiting for OK.
+            // The no-device page is pushed once the user has closed the alert.
             Device.BeginInvokeOnMainThread(async () => {
                 await DisplayAlert("Bluetooth disabled", "Exit , enable and retry", "OK");
+                go_to_nodevice_page();
             });
-
-            go_to_nodevice_page();
         }
         /* -------------------------------------------------------------------------- */
 
@@ -400,13 +398,11 @@ namespace CyriLin.BLE_device
         {
 
 
-            // The alert is queued without being awaited, and the push below is queued straight
-            // after it.
+            // The no-device page is pushed once the user has closed the alert.
             Device.BeginInvokeOnMainThread(async () => {
                 await DisplayAlert("Bluetooth connction error", "retry operation", "OK");
+                go_to_nodevice_page();
             });
-
-            go_to_nodevice_page();
         }
         /* -------------------------------------------------------------------------- */
 

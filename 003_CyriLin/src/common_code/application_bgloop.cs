@@ -328,9 +328,20 @@ namespace CyriLin.common_code
         public void start()
         {
             // The loop never returns, so it gets its own thread-pool task. All page machines and
-            // their BLE calls run on this single thread.
+            // their BLE calls run on this single thread. An exception in a pass is logged and the
+            // loop goes on from the states it had reached.
             Task.Run(() => {
-                bg_loop();
+                while (true)
+                {
+                    try
+                    {
+                        bg_loop();
+                    }
+                    catch (Exception exc)
+                    {
+                        my_debug.appl_error("bg_loop exception -> " + exc.Message, loc_page_tag);
+                    }
+                }
             });
         }
 
@@ -1124,7 +1135,7 @@ namespace CyriLin.common_code
                                 set_error_autocon(page_error.AUTCON_CONN_INVAL_PER);
                                 break;
                             default:
-                                internal_error_autocon(page_error.AUTCON_DISCO_RETV, (int)cnx_ret.exit_code);
+                                internal_error_autocon(page_error.AUTCON_CONN_RETV, (int)cnx_ret.exit_code);
                                 break;
                         }
                     }
@@ -2030,8 +2041,9 @@ namespace CyriLin.common_code
         /// </summary>
         public void set_command_identify( int sel)
         {
-            OTA_bg_command = OTA_BGTASK_CMD.IDENTIFY;
+            // The selection is set before the command that the background loop acts on.
             OTA_selection = sel;
+            OTA_bg_command = OTA_BGTASK_CMD.IDENTIFY;
         }
         private void bg_loop_OTA_selection()
         {
@@ -2260,20 +2272,22 @@ namespace CyriLin.common_code
         // comando hw per avvío OTA a sequenza singola
         public void bg_loop_OTA_download_single(int selection)
         {
-            OTA_bg_command = OTA_BGTASK_CMD.DOWN_SING;
             OTA_selection = selection;
             // OTA_max_node 0 marks a single upload. OTAUPL_DONE uses it to skip the multi-device
             // step.
             OTA_max_node = 0;
+            // published last, once the selection is set
+            OTA_bg_command = OTA_BGTASK_CMD.DOWN_SING;
         }
         // comando hw per avvío OTA a sequenza multipla
         public void bg_loop_OTA_download_multi()
         {
             // Multi upload uses the same command value as single. The difference is OTA_selection
             // starting at 0 and OTA_max_node set to the discovered device count.
-            OTA_bg_command = OTA_BGTASK_CMD.DOWN_SING;
             OTA_selection = 0;
             OTA_max_node = App.discovery.get_device_count();     // numero device selezionati per OTA
+            // published last, once the selection and the count are set
+            OTA_bg_command = OTA_BGTASK_CMD.DOWN_SING;
         }
         // stop OTA dall'utente
         public void bg_loop_OTA_stop_from_user()
@@ -2530,7 +2544,7 @@ namespace CyriLin.common_code
                                 set_error_otaupl(page_error.OTAUPL_CONN_TIMEOUT);
                                 break;
                             default:
-                                internal_error_otaupl(page_error.OTASEL_UCONN_RETV, (int)unconnect_ret.exit_code);
+                                internal_error_otaupl(page_error.OTAUPL_UNCONN_RETV, (int)unconnect_ret.exit_code);
                                 break;
                         }
                     }
@@ -2634,7 +2648,7 @@ namespace CyriLin.common_code
                             node_list.node_item node = new node_list.node_item();
                             if (node_list.get_OTA_descriptor(ref read_descriptor, ref node) == true)
                             {
-                                node.BLE_name = my_code.global_data.selected_perif.Name;
+                                node.BLE_name = curr_peripheral.Name;
                                 node_list.node_print_item(node, false, loc_page_tag);
                                 // Verification passes only when the radio firmware version string
                                 // equals the version of the file that was uploaded.
@@ -2729,6 +2743,8 @@ namespace CyriLin.common_code
 
                 case page_state.OTAUPL_ERROR:
                     first_scan_otaupl("OTA_upload_error");
+                    // the upload has ended, so the page may be left
+                    OTA_in_progress = false;
                     break;
 
                 case page_state.OTAUPL_MULTI_NEXT:

@@ -33,7 +33,7 @@ namespace CyriLin.common_code
         static PeripheralState perif_curr_st;
         static PeripheralState perif_prev_st;
         static Int64 connec_start_ms;
-        static connect_ret conn_retval;
+        static connect_ret conn_retval = new connect_ret();
         /// <summary>
         /// Set by the BLE state-changed event and cleared by the polling handler, so each
         /// transition is seen on exactly one poll.

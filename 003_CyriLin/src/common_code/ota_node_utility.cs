@@ -97,7 +97,11 @@ namespace CyriLin.common_code
                         st_new = OTA_hand_st.SELECT_DEV;
                     }
                     else
+                    {
+                        // no device: the OTA list is left empty
+                        node_list.list_init(loc_page_tag);
                         st_new = OTA_hand_st.NO_DEVICE;
+                    }
 
                     st_OTA_disco = st_new;
                     break;
@@ -158,18 +162,20 @@ namespace CyriLin.common_code
                     }
                     else
                     {
-                        // Only DONE moves this state forward. BLE_ERROR, INVAL_PER and TIMEOUT
-                        // leave it in CONNECT, so a failed connection keeps polling here
-                        // indefinitely.
+                        // DONE moves on to GET_INFO; BLE_ERROR, INVAL_PER and TIMEOUT end the
+                        // scan, as a failed disconnect does.
                         switch (node_connection.connect_hand().exit_code)
                         {
                             case connect_exc.RUN:
                                 break;
                             case connect_exc.BLE_ERROR:
+                                st_OTA_disco = OTA_hand_st.ERROR;
                                 break;
                             case connect_exc.INVAL_PER:
+                                st_OTA_disco = OTA_hand_st.ERROR;
                                 break;
                             case connect_exc.TIMEOUT:
+                                st_OTA_disco = OTA_hand_st.ERROR;
                                 break;
                             case connect_exc.DONE:
                                 st_OTA_disco = OTA_hand_st.GET_INFO;
@@ -279,10 +285,14 @@ namespace CyriLin.common_code
                 case OTA_hand_st.ERROR:
                     retval_OTA_hand.exit_code = OTA_hand_exc.BLE_ERROR;
                     break;
+
+                // A scan that found no device is done, with an empty list.
+                case OTA_hand_st.NO_DEVICE:
+                    retval_OTA_hand.exit_code = OTA_hand_exc.DONE;
+                    break;
             }
 
-            // NO_DEVICE and INIT have no case, so the exit code keeps its previous value. After a
-            // START that finds no devices it stays RUN on every later call.
+            // INIT has no case, so the exit code keeps its previous value.
             return retval_OTA_hand;
         }
 

@@ -82,6 +82,8 @@ namespace CyriLin.common_code
 
         public static void CR_enqueue()
         {
+            // A new frame for each entry, so a queued CR keeps its own content and number.
+            CR_queue = new byte[21];
             CR_queue[(int)idx_CR_queue.type] = (byte)transfer_type.BLE_CR_write;
 
             // The UInt16 counter wraps from 65535 to 0. It is shared with DB6 frames, so CR and
@@ -104,8 +106,6 @@ namespace CyriLin.common_code
             message += my_prints.HexBuffer(CR_queue, 11);
             my_debug.message_tag(true, message, my_debug.page_tag.UI_LOW_LEV);
 
-            // The same CR_queue array is enqueued on every call, so a queued entry holds whatever
-            // this buffer contains when it is dequeued.
             BLE_out_queue.Enqueue(CR_queue);
         }
 
@@ -118,6 +118,7 @@ namespace CyriLin.common_code
         /// </summary>
         public static void DB6_enqueue(byte[] DB6)
         {
+            DB6_queue = new byte[21];
             DB6_queue[(int)idx_DB6_queue.type] = (byte)transfer_type.BLE_DB6_write;
 
             queue_seq_num++;
@@ -147,7 +148,7 @@ namespace CyriLin.common_code
             DB6_queue[(int)idx_DB6_queue.byte17] = DB6[17];
 
 
-            // Like CR_queue, this one array is enqueued on every call.
+            // Like CR_queue, a new array for each entry.
             BLE_out_queue.Enqueue(DB6_queue);
         }
 

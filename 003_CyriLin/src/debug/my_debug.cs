@@ -203,14 +203,14 @@ namespace CyriLin.debug
 
 
         /// <summary>
-        /// Uses page_tag's prefix rather than a fixed one; the decorated smsg is built but the
-        /// plain message is what gets logged.
+        /// Uses page_tag's prefix rather than a fixed one, and logs the message decorated as an
+        /// error.
         /// </summary>
         public static void appl_error(string message, page_tag page_tag)
         {
             string smsg = "# Applications error : " + message;
             smsg += " #";
-            message_tag(true, message, page_tag);
+            message_tag(true, smsg, page_tag);
         }
 
         /// <summary>
@@ -276,6 +276,8 @@ namespace CyriLin.debug
 
             if (global_data.dbg_on_file)
             {
+                // a log already open is closed before the new one replaces it
+                debug_close_log();
                 debug_open_log();
             }
             else
@@ -315,12 +317,6 @@ namespace CyriLin.debug
             // Every platform other than iOS is labelled Android.
             tipo = (Device.RuntimePlatform == "iOS") ? "iOS_" : "Android_";
 
-            file_name = "log_" + tipo +
-                            string.Format("{0:D2}", global_data.log_seq_num) + "_" +
-                            string.Format("{0:D2}", dt.Day) + string.Format("{0:D2}", dt.Month) + string.Format("{0:D4}", dt.Year) +
-                            "_" + string.Format("{0:D2}", dt.Hour) + string.Format("{0:D2}", dt.Minute) + string.Format("{0:D2}", dt.Second) +
-                            ".txt";
-
             // --------------------------------------------------------------------
             // modifica sequenza giornaliera in funzione del cambiamento di giorno 
             // --------------------------------------------------------------------
@@ -329,6 +325,16 @@ namespace CyriLin.debug
                 global_data.log_curr_day = dt.Day;
                 global_data.log_seq_num = 1;
             }
+            else
+            {
+                global_data.log_seq_num++;
+            }
+
+            file_name = "log_" + tipo +
+                            string.Format("{0:D2}", global_data.log_seq_num) + "_" +
+                            string.Format("{0:D2}", dt.Day) + string.Format("{0:D2}", dt.Month) + string.Format("{0:D4}", dt.Year) +
+                            "_" + string.Format("{0:D2}", dt.Hour) + string.Format("{0:D2}", dt.Minute) + string.Format("{0:D2}", dt.Second) +
+                            ".txt";
 
             my_filesystem.config_save();
 
@@ -368,7 +374,7 @@ namespace CyriLin.debug
 
 
                 // Reaching the cap clears dbg_on_file straight away; debug_print then skips every
-                // line, including this file's header, and log_file_sleep will not close this
+                // line, including this file's header, and log_file_sleep still closes this
                 // writer.
                 if (log_seq_block < max_seq_block)
                 {
@@ -508,8 +514,7 @@ namespace CyriLin.debug
         //##########################################################
         public static void debug_close_log()
         {
-            // Closing only flushes and closes the writer, and only while dbg_on_file is set; if
-            // the block cap already cleared the flag, the writer is left open.
+            // Closing only flushes and closes the writer, whenever one is open.
             log_file_sleep();
         }
 
@@ -560,9 +565,8 @@ namespace CyriLin.debug
                 path_name = Path.GetFileName(files_in_dir[ifile]);
 
 
-                // Counts only names starting with "log_", and never the file being written; the
-                // count is for reporting only, and get_next_file still returns every entry in the
-                // folder.
+                // Counts only names starting with "log_", and never the file being written, the
+                // same files that get_next_file returns.
                 if (path_name.StartsWith("log_"))
                 {
 
@@ -605,6 +609,12 @@ namespace CyriLin.debug
 
             name_buff = "(get_next_file)  ";
 
+            // skips what is not a log file to send, as get_log_in_folder counts them
+            while (curr_file < total_file_cnt && (!Path.GetFileName(files_in_dir[curr_file]).StartsWith("log_") || Path.GetFileName(files_in_dir[curr_file]) == global_data.log_file_name))
+            {
+                curr_file++;
+            }
+
             if (curr_file < total_file_cnt)
             {
                 path_name = files_in_dir[curr_file];
@@ -631,11 +641,15 @@ namespace CyriLin.debug
         //############################################################
         public static void log_file_sleep()
         {
-            if (global_data.dbg_on_file)
+            // under the lock, so that no line is being written while the writer closes
+            lock (lock_obj)
             {
-                sw_log.Flush();
-                sw_log.Close();
-                log_open = false;
+                if (log_open)
+                {
+                    sw_log.Flush();
+                    sw_log.Close();
+                    log_open = false;
+                }
             }
         }
         public static void log_file_resume()
@@ -783,11 +797,11 @@ namespace CyriLin.debug
             int lun_msg;
 
 
-            if (global_data.dbg_on_file  && log_open)
+            // file log aperto possibilità di uso accesso concorrente
+            lock (lock_obj)
             {
 
-                // file log aperto possibilità di uso accesso concorrente
-                lock (lock_obj)
+                if (global_data.dbg_on_file  && log_open)
                 {
 
                     // ========================================
@@ -896,8 +910,7 @@ namespace CyriLin.debug
         }
 
         /// <summary>
-        /// Forces a given indent level for a single line and then puts the old level back;
-        /// ident_space is not rebuilt, so the line still carries the current indent spaces.
+        /// Forces a given indent level for a single line and then puts the old level back.
         /// </summary>
         public static void debug_print_timestamp_tag_ident(bool ena, string message, page_tag page_tag, int ident)
         {
@@ -907,11 +920,13 @@ namespace CyriLin.debug
             {
                 save_indent = ident_level;
                 ident_level = ident;
+                set_ident_space();
 
                 tag = tag_to_string(page_tag);
                 debug_print_timestamp(true, message, tag);
 
                 ident_level = save_indent;
+                set_ident_space();
 
             }
         }
@@ -944,7 +959,7 @@ namespace CyriLin.debug
 
             if (ena)
             {
-                msg = "<medoto " + message + "()>";
+                msg = "<metodo " + message + "()>";
                 message_tag(true, msg, page_tag);
                 debug_ident_push();
             }

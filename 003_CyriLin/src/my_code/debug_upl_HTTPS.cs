@@ -225,7 +225,7 @@ namespace CyriLin.my_code
 
                 // trasferimento : HTTPS POST
                 global_data.FTP_upl_step = up_file_step.HTTPS_POST;
-                HttpClient httpClient = new HttpClient
+                using HttpClient httpClient = new HttpClient
                 {
                     DefaultRequestHeaders =
                     {
@@ -233,7 +233,7 @@ namespace CyriLin.my_code
                     }
                 };
 
-                var response = await httpClient.PostAsync(global_data.log_upload_url, c);
+                using var response = await httpClient.PostAsync(global_data.log_upload_url, c);
                 upload_resp resp = new upload_resp();
                 // Any HTTP status other than 200 is turned into a status of "500", with the status
                 // code name as the error. Transport errors and server errors therefore share the

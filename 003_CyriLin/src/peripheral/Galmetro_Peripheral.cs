@@ -351,7 +351,7 @@ namespace CyriLin.peripheral
             try {
                 // OTA writes wait up to 10 s, longer than the 4 s used for normal writes, to let
                 // the device handle each step.
-                OTA_control_Characteristic.WriteData(command, WriteType.WithReply,  10000);
+                OTA_control_Characteristic.WriteData(command, WriteType.WithResponse, 10000);
                 return true;
             } catch (BleException ex) {
                 hand_BLE_exception(ex, msg_OTA_control);
@@ -365,7 +365,7 @@ namespace CyriLin.peripheral
         public bool OTA_data_send(byte[] data)
         {
             try {
-                OTA_data_Characteristic.WriteData(data, WriteType.WithReply,  10000);
+                OTA_data_Characteristic.WriteData(data, WriteType.WithResponse, 10000);
                 return true;
             } catch (BleException ex) {
                 hand_BLE_exception(ex, msg_OTA_send);

@@ -137,9 +137,8 @@ namespace CyriLin.special_func
             App.app_bgloop.test_update -= test_update;
             DeviceDisplay.KeepScreenOn = false;
 
-            // This pushes a fresh menu page rather than popping this one, and the call is not
-            // awaited.
-            Navigation.PushAsync(new main_test_page());
+            // Pops back to the test menu page that opened this one; the call is not awaited.
+            Navigation.PopAsync();
 
             my_debug.event_tag_end(true, msg_sub, loc_page_tag);
         }

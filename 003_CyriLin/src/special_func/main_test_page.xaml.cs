@@ -119,9 +119,8 @@ namespace CyriLin.special_func
 		{
 			string msg_event = "bottone_indietro";
 			my_debug.event_tag_start (true, msg_event, loc_page_tag);
-			// The close button pushes a new miscell_page rather than popping this page, so every
-			// open and close adds pages to the navigation stack.
-			this.Navigation.PushAsync (new miscell_page ());
+			// The close button pops back to the miscell_page that opened this page.
+			this.Navigation.PopAsync ();
 			my_debug.event_tag_end (true, msg_event, loc_page_tag);
 		}
 

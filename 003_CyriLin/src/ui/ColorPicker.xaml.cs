@@ -184,10 +184,10 @@ namespace CyriLin.ui
             }
             else
             {
-                // Rebuilds the position from the stored totals, clamped only at 0; the upper clamp
-                // to maxX/maxY applies only while moving.
-                currentX = (offsetX + lastOffsetX) > 0 ? (offsetX + lastOffsetX) : 0;
-                currentY = (offsetY + lastOffsetY) > 0 ? (offsetY + lastOffsetY) : 0;
+                // Rebuilds the position from the stored totals, clamped at 0 and at maxX/maxY as
+                // while moving.
+                currentX = (offsetX + lastOffsetX) > 0 ? Math.Min(offsetX + lastOffsetX, maxX) : 0;
+                currentY = (offsetY + lastOffsetY) > 0 ? Math.Min(offsetY + lastOffsetY, maxY) : 0;
 
                 offsetX = currentX;
                 offsetY = currentY;
@@ -197,7 +197,8 @@ namespace CyriLin.ui
 
                 Console.WriteLine("OffsetX:" + offsetX.ToString() + "OffsetY:" + offsetY.ToString());
 
-                setScrollviewEnabled.Invoke(false);
+                // the drag is over: the page scrolls again
+                setScrollviewEnabled.Invoke(true);
             }
 
             // Position maps linearly to saturation (left to right, 0 to 1) and brightness (top 1
@@ -240,8 +241,8 @@ namespace CyriLin.ui
                 StackLayout newPicker = this.FindByName<StackLayout>("slider");
                 DisplayInfo displayInfo = DeviceDisplay.MainDisplayInfo;
 
-                // Unlike the picker, this uses raw pixel width, not divided by density.
-                double maxX = displayInfo.Width - 174;
+                // Width in device-independent units, as for the picker.
+                double maxX = displayInfo.Width / displayInfo.Density - 174;
 
                 double currentX = (sliderX + e.TotalX) > 0 ? (sliderX + e.TotalX) : 0;
                 currentX = currentX < maxX ? currentX : maxX;

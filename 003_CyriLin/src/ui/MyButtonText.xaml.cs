@@ -16,7 +16,8 @@ namespace CyriLin.ui
         }
         public void set_unsselected()
         {
-
+            // the label's unselected colour, as in the XAML
+            lbl.TextColor = Color.FromHex("#DDD");
             container.Scale = 0.8;
         }
 

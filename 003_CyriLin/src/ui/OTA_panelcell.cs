@@ -24,6 +24,8 @@ namespace CyriLin.ui
 
 
 		private bool isIdentifying = false;
+		// master or slave icon, chosen when the item is bound
+		private Xamarin.Forms.Image role_image;
 
 		protected override void OnBindingContextChanged()
 		{
@@ -41,6 +43,8 @@ namespace CyriLin.ui
 				OTA_ItemCell data = (OTA_ItemCell)BindingContext;
 				debug.my_debug.message_tag(is_log, "data.name : " + data.Name, loc_page_tag);
 				debug.my_debug.message_tag(is_log, "data.id   : " + data.ID.ToString(), loc_page_tag);
+				// Only an ID of 0 shows the master icon; every other ID shows the slave icon.
+				role_image.Source = ImageSource.FromResource(data.ID == 0 ? "CyriLin.images.master.png" : "CyriLin.images.slave.png");
 			}
 
 
@@ -137,11 +141,11 @@ namespace CyriLin.ui
 			// Set after Clicked is wired so the bound value overrides the opacity from the
 			// initializer.
 			enlightButton.SetBinding(VisualElement.OpacityProperty, new Binding("EnlightOpacity"));	
+			enlightButton.SetBinding(Button.ImageSourceProperty, new Binding("EnlightSource"));
 								
 
 				// The cell is built before any BindingContext is assigned, so id stays -1 here and
-				// the icon below is chosen once from that value; a later binding change does not
-				// re-pick master or slave.
+				// the icon below is only the default; OnBindingContextChanged picks master or slave.
 				int id = -1;
 				if (BindingContext != null)	
 				{                                 
@@ -164,7 +168,7 @@ namespace CyriLin.ui
 							
 							Padding = new Thickness(21,0,0,0),
 							BackgroundColor = Color.Transparent,
-							Content = new global::Xamarin.Forms.Image
+							Content = role_image = new global::Xamarin.Forms.Image
 							{
 								
 								// Only an ID of 0 shows the master icon; every other value,

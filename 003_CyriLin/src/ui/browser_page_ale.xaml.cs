@@ -56,6 +56,8 @@ namespace CyriLin.ui
                 Navigation.PopAsync();
             };
 
+            // The recognizer of an earlier appearance is replaced, so one tap pops one page.
+            close_button.GestureRecognizers.Clear();
             close_button.GestureRecognizers.Add(tapGestureRecognizer);
 
             base.OnAppearing();

@@ -1,6 +1,7 @@
 using CyriLin.common_code;
 using CyriLin.my_code;
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Xamarin.Essentials;
@@ -429,8 +430,8 @@ namespace CyriLin.ui
                         // between exactly these two values.
                         itemCell.enlight_opacity = 0.6;
                         itemCell.enlight_source = icon_enlight;
-                        // ID is the node-list position i, not the row position in panel_list. The
-                        // two match only while no earlier entry has been skipped.
+                        // ID is the node-list position i, not the row position in panel_list;
+                        // identify_hand finds the row by it.
                         itemCell.ID = i;
                         itemCell.enlight_action = custom_operation;
                         itemCell.FW_major_24X = device_data.FW_major_24X;
@@ -592,9 +593,9 @@ namespace CyriLin.ui
 
         void identify_hand(int i)
         {
-            // i must be a valid row index of panel_list; otherwise the indexer throws
-            // ArgumentOutOfRangeException.
-            ItemCell tmp_item = panel_list[i];
+            // i is the node-list position kept in the row's ID.
+            ItemCell tmp_item = panel_list.First(item => item.ID == i);
+            int row = panel_list.IndexOf(tmp_item);
 
             if (tmp_item.enlight_opacity == 1)
             {
@@ -608,7 +609,7 @@ namespace CyriLin.ui
             tmp_item.start_stop = !tmp_item.start_stop;
             // Writing the slot back raises an ObservableCollection Replace notification, so the
             // ListView redraws the row.
-            panel_list[i] = tmp_item;
+            panel_list[row] = tmp_item;
 
             if (node_list.get_node_num() > 0)
             {

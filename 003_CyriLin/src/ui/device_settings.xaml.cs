@@ -74,8 +74,8 @@ namespace CyriLin.ui
 
         void load_panel_data()
         {
-            // The result flags are recorded but not checked, so dsetup and func_Map are used
-            // whatever these calls return.
+            // dsetup and func_Map are shown whatever these calls return; save_panel_data stores
+            // dsetup only when it was read.
             dev_sett_OK = node_list.get_device_setting_data(node_address, out dsetup);
             func_map_OK = node_list.get_node_func_enable_map(node_address, out func_Map);
             node_list.print_device_setting_data(dsetup);
@@ -85,7 +85,11 @@ namespace CyriLin.ui
         }
         void save_panel_data()
         {
-            node_list.set_device_setting(node_address, dsetup);
+            // Defaults shown for settings that could not be read are not saved over the node.
+            if (dev_sett_OK)
+            {
+                node_list.set_device_setting(node_address, dsetup);
+            }
         }
 
         void OnTapGestureRecognizerTapped(object sender, EventArgs args)

@@ -78,16 +78,20 @@ namespace CyriLin.ui
 
         void load_panel_data()
         {
-            // Both calls fill their argument in place. The OK flags are stored but not checked
-            // here, so when a load fails the page is built from the defaults of a new
-            // DMX_setup_data and func_enable_map.
+            // Both calls fill their argument in place. The OK flags are not checked here, so
+            // when a load fails the page is built from the defaults of a new DMX_setup_data and
+            // func_enable_map, and save_panel_data does not store them.
             DMX_sett_OK = node_list.get_DMX_data(node_address, ref dsetup);
             func_map_OK = node_list.get_node_func_enable_map(node_address, out func_Map);
         }
 
         void save_panel_data()
         {
-            node_list.set_DMX_setup(node_address, dsetup);
+            // Defaults shown for settings that could not be read are not saved over the node.
+            if (DMX_sett_OK)
+            {
+                node_list.set_DMX_setup(node_address, dsetup);
+            }
         }
         
         void drawUI()
@@ -218,9 +222,8 @@ namespace CyriLin.ui
                     pic.SelectedIndex = get_mode_index("PRESET mode", pic);
                     break;
 
-                // No item is selected for EFFECT, so the picker keeps whatever selection it had
-                // before this switch.
                 case common_code.LED_mode.EFFECT:
+                    pic.SelectedIndex = get_mode_index("EFFECT mode", pic);
                     break;
             }
             
@@ -557,12 +560,11 @@ namespace CyriLin.ui
         void address_changed(object sender, EventArgs e)
         {
             string addr_val = ((Entry)sender).Text;
-            // Text that is not a number leaves DMX_addr as it was, but the setup is still sent.
-            if (int.TryParse(addr_val, out _))
+            // Text that is not a number from 0 to 255, the range the panel's address byte holds,
+            // leaves DMX_addr as it was, but the setup is still sent.
+            if (byte.TryParse(addr_val, out byte addr))
             {
-                // The cast to byte keeps only the low 8 bits. For example, 300 is stored as 44,
-                // and -1 as 255.
-                dsetup.DMX_addr = (byte)int.Parse(addr_val);
+                dsetup.DMX_addr = addr;
             }
             update_DMX_setup();          
         }
@@ -762,16 +764,17 @@ namespace CyriLin.ui
         }
 
         /// <summary>
-        /// PopAsync is not awaited, so navigateBack returns before the page has left.
+        /// A second tap or back press while the page is leaving is ignored; the guard is set
+        /// again once the pop has completed.
         /// </summary>
-        void navigateBack()
+        async void navigateBack()
         {
             if (backEnabled == true)
             {
+                backEnabled = false;
+                await Navigation.PopAsync();
                 backEnabled = true;
-                Navigation.PopAsync();
             }
-            backEnabled = true;
         }
 
         /// <summary>

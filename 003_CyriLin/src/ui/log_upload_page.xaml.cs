@@ -166,8 +166,8 @@ namespace CyriLin.ui
 			{
 				// inizializza contatori
 				send_count = 0;
-				// Runs total_log_file times, one get_next_file call each; files that fail the name
-				// check still use up an iteration.
+				// Runs total_log_file times, one get_next_file call each; once the log files are
+				// all returned, the remaining iterations get none.
 				for (int i = 0; i < total_log_file; i++)
 				{
 					// legge nome di un file
@@ -200,20 +200,23 @@ namespace CyriLin.ui
 							  );
 
 							  // cancella file
-							  try
+							  // Only a sent file is deleted, so a file whose upload failed is
+							  // kept for the next start; a failed delete is only logged and the
+							  // loop goes on.
+							  if (my_code.debug_upl_HTTPS.get_upload_status() == my_code.debug_upl_HTTPS.UPLOAD_RESULT.send_ok)
 							  {
-								  message = "cancello il file : " + file_name;
-								  debug.my_debug.message_tag(true, message, loc_page_tag);
-								  // Runs whatever the upload result, so a file whose upload failed
-								  // is deleted as well; a failed delete is only logged and the
-								  // loop goes on.
-								  File.Delete(path_name);
-							  }
-							  catch (Exception ex)
-							  {
-								  string msg = "<event> delete exception -> " + ex.Message;
-								  debug.my_debug.message_tag(true, msg, loc_page_tag);
+								  try
+								  {
+									  message = "cancello il file : " + file_name;
+									  debug.my_debug.message_tag(true, message, loc_page_tag);
+									  File.Delete(path_name);
+								  }
+								  catch (Exception ex)
+								  {
+									  string msg = "<event> delete exception -> " + ex.Message;
+									  debug.my_debug.message_tag(true, msg, loc_page_tag);
 
+								  }
 							  }
 						}         // for file_name
 
@@ -234,9 +237,12 @@ namespace CyriLin.ui
 			}    // if NetworkAccess.Internett
 			else
 			{
-				// Set directly on a UI element; this is reached from the worker thread started by
-				// log_upload_start.
-				frm_panel_name.IsVisible = false;
+				// This is reached from the worker thread started by log_upload_start, so the UI
+				// element is changed on the main thread.
+				Device.BeginInvokeOnMainThread(() =>
+				{
+					frm_panel_name.IsVisible = false;
+				});
 				debug.my_debug.message_tag(true, "Internet not available", loc_page_tag);
 				// Blocks this thread until the user presses OK, so navigation waits for the alert
 				// to be dismissed.
@@ -265,9 +271,9 @@ namespace CyriLin.ui
 			Device.BeginInvokeOnMainThread(async () =>
 			{
 				debug.my_debug.message_tag(true, "<display_alert> prima", loc_page_tag);
-				// DisplayAlert returns true for the accept button ("OK") and false for the cancel
-				// button, so the spin below only ends when the user presses OK.
-				esito = await DisplayAlert(title, message, "OK", " ");
+				// The alert is done whichever button the user presses, OK or the blank one.
+				await DisplayAlert(title, message, "OK", " ");
+				esito = true;
 				debug.my_debug.message_tag(true, "<display_alert> dopo", loc_page_tag);
 			}
 			);

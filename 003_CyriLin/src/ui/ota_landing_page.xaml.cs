@@ -80,13 +80,18 @@ namespace CyriLin.ui {
         /// Qualche metodo inutile per provare cose
         /// </summary>
         public async void getList() {
-            HttpClient myHttpClient = new HttpClient ();  // Solo per test.
-            HttpResponseMessage response = await myHttpClient.GetAsync ("https://ota-server.example/firmware-list");
-            Console.WriteLine(response);
-            // The body is read as text and mapped onto FwHttp.
-            FwHttp result = JsonConvert.DeserializeObject<FwHttp> (await response.Content.ReadAsStringAsync ());
-            // Takes the first entry of the firmware array.
-            String FirmwareAvailable = result.firmware[0];
+            // A failed request or a reply without firmware entries is only logged.
+            try {
+                using HttpClient myHttpClient = new HttpClient ();  // Solo per test.
+                using HttpResponseMessage response = await myHttpClient.GetAsync ("https://ota-server.example/firmware-list");
+                Console.WriteLine(response);
+                // The body is read as text and mapped onto FwHttp.
+                FwHttp result = JsonConvert.DeserializeObject<FwHttp> (await response.Content.ReadAsStringAsync ());
+                // Takes the first entry of the firmware array.
+                String FirmwareAvailable = result.firmware[0];
+            } catch (Exception exc) {
+                debug.my_debug.message_tag ( true, "<getList exception> " + exc.Message, page_tag );
+            }
         }
 
 
@@ -298,7 +303,8 @@ namespace CyriLin.ui {
                 Children = {
                     label,
                     listView,
-                    button
+                    button,
+                    buttonGetList
                 }
             };
 

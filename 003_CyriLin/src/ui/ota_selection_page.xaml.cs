@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -71,6 +72,8 @@ namespace CyriLin.ui
             my_debug.event_tag_start(my_debug.DEBUG_OTA_SELECTION_PAGE, my_debug.msg_OnAppearing, loc_page_tag);
 
             global_data.update_page(page_select.OTA_SELECTION);
+            // Back on this page, every row takes a new tap.
+            selected_flg = new bool[128];
 
             base.OnAppearing();
 
@@ -369,8 +372,8 @@ namespace CyriLin.ui
                 // i is the row position in itemList, which only has rows for used nodes.
                 // selected_flg has 128 entries, so a row index of 128 or more would throw here.
                 int i = e.ItemIndex;
-                // Each row is handled only on its first tap while this page exists, because
-                // selected_flg is never cleared. Later taps on the same row only log.
+                // Each row is handled only on its first tap until this page appears again, when
+                // selected_flg is cleared. Later taps on the same row only log.
                 if (selected_flg[i] == false)
                 {
                     selected_flg[i] = true;
@@ -448,24 +451,27 @@ namespace CyriLin.ui
         {
             my_debug.metod_tag_start(true, msg_setenlight, loc_page_tag);
 
-            // The identify command is queued between the two opacity changes, so full opacity
-            // lasts only until set_command_identify returns.
+            // Full opacity lasts the 3 s that the background loop keeps identify on.
             set_enlight_opacity(i, true);
             App.app_bgloop.set_command_identify(i);
 
-            set_enlight_opacity(i, false);
+            Device.StartTimer(TimeSpan.FromSeconds(3), () =>
+            {
+                set_enlight_opacity(i, false);
+                return false;
+            });
             my_debug.metod_tag_end(true, msg_setenlight, loc_page_tag);
         }
 
         public static void set_enlight_opacity(int selection, bool mode)
         {
             my_debug.message_tag(true, "<set_enlight_opacity>", loc_page_tag);
-            // selection is the item's ID, which is the node's position in the node list, used here
-            // as an index into itemList. Assigning the item back through the indexer raises a
+            // selection is the item's ID, which is the node's position in the node list; the row
+            // is the item with that ID. Assigning the item back through the indexer raises a
             // Replace notification on the ObservableCollection, so the bound cell redraws.
-            temp = itemList[selection];
+            temp = itemList.First(item => item.ID == selection);
             temp.EnlightOpacity = mode == true ? 1 : 0.6;
-            itemList[selection] = temp;
+            itemList[itemList.IndexOf(temp)] = temp;
         }
 
        

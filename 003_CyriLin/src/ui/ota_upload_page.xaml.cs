@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -108,10 +109,10 @@ namespace CyriLin.ui
             //  *************************
             //
 
+            OTA_local_selection = selection;
             string message = "OTA_device_selection : ";
             message += string.Format("{0:D3}", OTA_local_selection);
             my_debug.message_tag(true, message, loc_page_tag);
-            OTA_local_selection = selection;
 
             // A selection of 255 means update every panel; any other value is passed on as the
             // index of the single panel to update.
@@ -340,6 +341,7 @@ namespace CyriLin.ui
                     case OTA_upload_stat.USER_STOP:
                         print_OTA_update("stop by user");
                         lbl_status.Text = "Stop by user ...";
+                        OTA_user_stop = true;
                         // This sleep runs on the main thread, so the page is held for one second
                         // before leaving.
                         Thread.Sleep(1000);
@@ -441,8 +443,9 @@ namespace CyriLin.ui
 
             if (operation_complete)
             {
-                // This three-second wait also runs on the main thread, before the alert is shown.
-                Thread.Sleep(3000);
+                // This three-second wait lets the main thread draw the new status before the
+                // alert is shown.
+                await Task.Delay(3000);
 
                 string msg_alert = "OTA dowload ";
                 msg_alert += esito ? "OK" : "Failure ";

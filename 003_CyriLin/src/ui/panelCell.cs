@@ -115,6 +115,8 @@ namespace CyriLin.ui {
             // This binding replaces the Opacity set in the initializer once a BindingContext is
             // present, so the row's ItemCell.enlight_opacity decides the button's final look.
             enlight_button.SetBinding(Button.OpacityProperty, new Binding("enlight_opacity"));
+            // The row's enlight_source replaces the image from the initializer in the same way.
+            enlight_button.SetBinding(Button.ImageSourceProperty, new Binding("enlight_source"));
 
             //list id for debugging
             int list_id = -1;

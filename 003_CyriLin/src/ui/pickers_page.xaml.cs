@@ -1500,6 +1500,8 @@ namespace CyriLin.ui
 
             int i = 0;
 
+            // A new list on each build, so the selection and focus handlers never accumulate.
+            list_view = new Xamarin.Forms.ListView();
             list_view.VerticalOptions = LayoutOptions.FillAndExpand;
             list_view.HorizontalOptions = LayoutOptions.FillAndExpand;
             list_view.SeparatorVisibility = SeparatorVisibility.None;

@@ -261,14 +261,16 @@ namespace CyriLin.ui
 				TranslationY = ((Device.RuntimePlatform == Device.iOS) ? 12 : 0),
 			};
 
-			// The round button in the edit-name header only hides the overlay; the name is kept
-			// only when Confirm is pressed.
+			// The round button in the edit-name header hides the overlay and ends name entry; the
+			// name is kept only when Confirm is pressed.
 			TapGestureRecognizer onCloseEditName = new TapGestureRecognizer();
 			onCloseEditName.Tapped += (s, e) =>
 			{
 				Frame edit_name_frame = this.FindByName<Frame>("edit_name");
 				nameField.Unfocus();
                 edit_name_frame.IsVisible = false;
+				// name entry ends here too, as on Confirm
+				CyriLin.common_code.user_interface_API.on_page_exit();
             };
 
 			close_bg.GestureRecognizers.Add(onCloseEditName);
@@ -295,9 +297,9 @@ namespace CyriLin.ui
 			on_close_top_menu.Tapped += (s, e) =>
 			{
 				my_debug.event_tag_start(true, send_msg_icon_back, page_tag);
-				// The back arrow pushes a new device selection page instead of popping this one,
-				// so the navigation stack grows each time it is used.
-				Navigation.PushAsync(new device_selection_page());
+				// The back arrow pops this page, back to the device selection page, as the
+				// hardware back button does.
+				popPage();
 				my_debug.event_tag_end(true, send_msg_icon_back, page_tag);
 			};
 
@@ -598,7 +600,7 @@ namespace CyriLin.ui
 		//---------------------------------------------
 		//			Eventi
 		//---------------------------------------------
-		private void OnDeviceSettingsTapped(object sender, EventArgs args)
+		private async void OnDeviceSettingsTapped(object sender, EventArgs args)
 		{
 			my_debug.event_tag_start(true, msg_on_device_setting_tapped, page_tag);
 
@@ -607,7 +609,8 @@ namespace CyriLin.ui
 				((Frame)sender).IsEnabled = false;
 
 				Frame _frame = sender as Frame;
-				Navigation.PushAsync(new device_settings(node_address));
+				// The frame is enabled again only once the page is pushed.
+				await Navigation.PushAsync(new device_settings(node_address));
 
 				_frame.IsEnabled = true;
 			}
@@ -615,7 +618,7 @@ namespace CyriLin.ui
 			my_debug.event_tag_end(true, msg_on_device_setting_tapped, page_tag);
 		}
 
-		private void OnDmxOptionsTapped(object sender, EventArgs args)
+		private async void OnDmxOptionsTapped(object sender, EventArgs args)
 		{
 			my_debug.event_tag_start(true, msg_on_DMX_options_tapped, page_tag);
 
@@ -626,7 +629,7 @@ namespace CyriLin.ui
 				((Frame)sender).IsEnabled = false;
 
 				Frame _frame = sender as Frame;
-				Navigation.PushAsync(new dmx_options_page(node_address));
+				await Navigation.PushAsync(new dmx_options_page(node_address));
 
 				_frame.IsEnabled = true;
 			}
@@ -643,12 +646,11 @@ namespace CyriLin.ui
 				Frame edit_name_frame = this.FindByName<Frame>("edit_name");
 
                 // The BLE module is told that name entry has begun; on_page_exit is sent when
-                // Confirm is pressed, even if the name is empty.
+                // Confirm or the round close button is pressed, even if the name is empty.
                 CyriLin.common_code.user_interface_API.on_page_panelname_entry(true);
 
-                // Formatting with no arguments returns the same string, so any braces in the
-                // stored name must already be well formed or the call throws.
-                string temp_name = string.Format(panel_name, new object[] { });
+                // The stored name is edited as it is, braces included.
+                string temp_name = panel_name;
 				nameField.Text = temp_name.TrimEnd();
 				// The name is limited to 16 characters; trailing spaces from the stored padded
 				// name are removed before editing.

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using CyriLin.BLE_device;
+using CyriLin.Droid;
 using CyriLin.ui;
 using PhoneStandIn;
 using Talralor.BleLibrary.Simulation;
@@ -70,17 +71,33 @@ namespace CyriLin.Tests
             string data = AppProcess.NewDataFolder();
             AppProcess.Run(SetUpLogging, data);
             AppProcess.Run(NoInternet, data);
+            AppProcess.Run(ServerDown, data);
             AppProcess.Run(Upload, data);
         }
 
+        // The user closes the warning with its blank second button.
         private static void NoInternet()
         {
             Connectivity.NetworkAccess = NetworkAccess.None;
+            Phone.Answer = alert => false;
             Panels.Start(new Central());
             User.WaitPage<log_upload_page>();
             User.WaitAlert("Internet not available");
             User.WaitPage<autoconnection_page>();
             Assert.False(Directory.Exists(Panels.Servers.UploadFolder));
+            LeaveApp();
+        }
+
+        // The log server does not answer: each upload fails and its file stays for the next start.
+        private static void ServerDown()
+        {
+            var waiting = LogFiles();
+            Program.StartServers(Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "uploads")).Dispose();
+            MainActivity.Start(new Central());
+            var upload = User.WaitPage<log_upload_page>();
+            User.WaitPage<autoconnection_page>();
+            Assert.Contains("Result : failure", User.Views(upload).OfType<Label>().Select(l => l.Text));
+            Assert.All(waiting, f => Assert.True(File.Exists(f), f));
             LeaveApp();
         }
 

@@ -98,7 +98,9 @@ namespace CyriLin.Tests
             User.WaitText("Download in progress ...");
             User.Tap("Stop OTA");
             User.WaitText("Stop by user ...");
-            User.WaitPage<OTA_selection_page>(90);
+            // straight back to the OTA list, with no new scan
+            User.WaitFor(() => !(User.Page is OTA_upload_page), "the page after the stop", 90);
+            Assert.IsType<OTA_selection_page>(User.Page);
             Assert.True(User.Shows("002.005.00010"));
             Assert.Equal((2, 5, 10), Fw(panel));
 
@@ -107,6 +109,13 @@ namespace CyriLin.Tests
             User.WaitText("Download Fail", 90);
             User.WaitAlert("OTA dowload Failure");
             Assert.Equal((2, 5, 10), Fw(panel));
+
+            // A panel that refuses the link ends the upload: the back arrow leaves the page.
+            User.WaitPage<OTA_selection_page>(90);
+            panel.RefuseConnect = true;
+            User.TapRow(OtaList(), 0);
+            User.WaitText("Download in progress ...");
+            User.WaitFor(() => { User.Tap<Frame>("close_button"); User.Wait(1000); return !(User.Page is OTA_upload_page); }, "the upload page left", 20);
         }
 
         [Fact]

@@ -51,6 +51,11 @@ namespace CyriLin.Tests
             User.WaitFor(() => !mono.Identify, "identify off", 2);
             Assert.Equal(0.6, Bulb("Mono colour").Opacity);
             Assert.False(central.Nodes[0].Identify || central.Nodes[1].Identify);
+
+            // Three taps in a row: each command waits in the queue for the one before it.
+            foreach (string panel in new[] { "Dual colour", "Mono colour", "Full colour" })
+                User.Tap(Bulb(panel));
+            User.WaitFor(() => central.Nodes.All(n => n.Identify), "identify on every panel");
         }
 
         [Fact]
@@ -78,6 +83,7 @@ namespace CyriLin.Tests
         {
             var central = BluetoothPanels();
             var dual = central.Nodes[1];
+            var list = User.WaitPage<device_selection_page>();
             OpenTopMenu("Dual colour");
             User.Tap("Edit name");
             var overlay = User.Named<Frame>("edit_name");
@@ -88,14 +94,17 @@ namespace CyriLin.Tests
             Assert.True(overlay.IsVisible);
             Assert.Equal("Dual colour", dual.UserName);
 
-            User.Named<Entry>("nameField").Text = "Key light";
+            User.Named<Entry>("nameField").Text = "Key {light}";
             User.Tap("Confirm");
-            User.WaitFor(() => dual.UserName == "Key light", "the new name on the panel");
+            User.WaitFor(() => dual.UserName == "Key {light}", "the new name on the panel");
             Assert.False(overlay.IsVisible);
-            Assert.Equal("Key light", User.Named<Label>("lbl_panel_name").Text);
+            Assert.Equal("Key {light}", User.Named<Label>("lbl_panel_name").Text);
+            User.Tap("Edit name");
+            Assert.Equal("Key {light}", User.Named<Entry>("nameField").Text);
+            User.Tap("Confirm");
             User.Tap<Frame>("close_button");
-            User.WaitPage<device_selection_page>();
-            User.WaitText("Key light");
+            Assert.Same(list, User.WaitPage<device_selection_page>());
+            User.WaitText("Key {light}");
         }
 
         [Fact]

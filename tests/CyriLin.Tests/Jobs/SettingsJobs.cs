@@ -82,8 +82,15 @@ namespace CyriLin.Tests
         private static void PanelWithoutNewFirmwareFlag()
         {
             var central = new Central();
-            central.AddNode((byte)panel_model.DAYLED_650_MONOCOLOR).SrFlags = 0x20;
+            var panel = central.AddNode((byte)panel_model.DAYLED_650_MONOCOLOR);
+            panel.SrFlags = 0x20;
             OldFirmware(central);
+
+            // The panel is gone when the OTA scan runs: the OTA list opens empty.
+            panel.Powered = false;
+            User.Tap("OTA modulo radio");
+            User.WaitPage<OTA_selection_page>(90);
+            Assert.Empty(User.Views().OfType<ListView>().First().TemplatedItems);
         }
 
         private static void OldFirmware(Central central)
@@ -118,7 +125,7 @@ namespace CyriLin.Tests
             var central = Panels.Start();
             OpenSettings();
             User.Tap("Special function");
-            User.WaitPage<main_test_page>();
+            var menu = User.WaitPage<main_test_page>();
             var offered = User.Views().OfType<Frame>().Where(f => f.GestureRecognizers.Count > 0 && f.Content is Label).Select(f => ((Label)f.Content).Text);
             Assert.Equal(new[] { "CCT test mono" }, offered.Where(t => t.Contains("test")));
             User.Tap("CCT test mono");
@@ -133,6 +140,10 @@ namespace CyriLin.Tests
             User.Tap("STOP");
             User.Wait(1000);
             Assert.All(central.Nodes, panel => Assert.Equal(0, panel.Output.Last().Field(0)));
+
+            // The back arrow returns to the page that opened this one.
+            User.Tap(User.Views().OfType<Image>().First(i => (i.Parent as View)?.GestureRecognizers.Count > 0));
+            Assert.Same(menu, User.WaitPage<main_test_page>());
         }
 
         [Fact]
