@@ -80,6 +80,11 @@ namespace CyriLin.ui
 
         protected override void OnAppearing()
         {
+            // Every appearance adds a subscription and only OnDisappearing removes it. The two
+            // must stay paired, or each bgloop event would run this handler once per extra
+            // subscription. It comes before the page change, so the list event that the bgloop
+            // raises on entering this page always reaches the handler.
+            bg_loop_event_enable();
             global_data.update_page(common_code.page_select.DEVICE_SELECTION);
 
             debug_CRLF();
@@ -95,10 +100,6 @@ namespace CyriLin.ui
                 first_load = false;
             }
 
-            // Every appearance adds a subscription and only OnDisappearing removes it. The two
-            // must stay paired, or each bgloop event would run this handler once per extra
-            // subscription.
-            bg_loop_event_enable();
             base.OnAppearing();
             event_tag_end(true, msg_OnAppearing, page_tag);
         }
