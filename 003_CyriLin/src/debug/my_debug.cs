@@ -565,18 +565,10 @@ namespace CyriLin.debug
                 path_name = Path.GetFileName(files_in_dir[ifile]);
 
 
-                // Counts only names starting with "log_", and never the file being written, the
-                // same files that get_next_file returns.
-                if (path_name.StartsWith("log_"))
+                // the same files that get_next_file returns
+                if (is_log_to_send(path_name))
                 {
-
-                    // ============================
-                    // non deve essere incluso il file corrente
-                    // ============================
-                    if (path_name != global_data.log_file_name)
-                    {
-                        file_cnt++;
-                    }
+                    file_cnt++;
                 }
             }
 
@@ -590,6 +582,16 @@ namespace CyriLin.debug
             file_to_send = file_cnt;
 
             metod_tag_end(true, msg_get_log_in_folder, loc_page_tag);
+        }
+
+
+        /// <summary>
+        /// A log file to send: its name starts with "log_", and it is never the file being
+        /// written.
+        /// </summary>
+        private static bool is_log_to_send(string file_name)
+        {
+            return file_name.StartsWith("log_") && file_name != global_data.log_file_name;
         }
 
 
@@ -610,7 +612,7 @@ namespace CyriLin.debug
             name_buff = "(get_next_file)  ";
 
             // skips what is not a log file to send, as get_log_in_folder counts them
-            while (curr_file < total_file_cnt && (!Path.GetFileName(files_in_dir[curr_file]).StartsWith("log_") || Path.GetFileName(files_in_dir[curr_file]) == global_data.log_file_name))
+            while (curr_file < total_file_cnt && !is_log_to_send(Path.GetFileName(files_in_dir[curr_file])))
             {
                 curr_file++;
             }
